@@ -29,9 +29,8 @@ namespace GALREVAN.QRService.Business
         {
             int width = itemOnRow == 4 ? 128 : 166;
             int height = itemOnRow == 4 ? 35 : 40;
-            // Labels per page: 8 rows of 4 gives 32 and 5 rows of 5 gives 25, so with five per row
-            // a page holds 25 labels but page count is computed from 16.
-            int rowItemNumber = itemOnRow == 4 ? 32 : 16;
+            // Labels per page: 8 rows of 4 gives 32 and 5 rows of 5 gives 25.
+            int rowItemNumber = itemOnRow == 4 ? 32 : 25;
             int colItemNumber = itemOnRow == 4 ? 8 : 5;
             float fontSize = itemOnRow == 4 ? 8 : 10;
             float fontSizeText = itemOnRow == 4 ? 12 : 13;
@@ -320,7 +319,8 @@ namespace GALREVAN.QRService.Business
             {
                 SizeF textSize = pdfFontMain.MeasureString(modelTypeBarcode.Value, format1);
                 var textRect = xSize - 4 + (widthDefault - Convert.ToInt32(textSize.Width)) / 2;
-                // Uses the brush left by text line 3, so a red third line also makes the code red.
+                // Back to the default brush, so a red third line does not make the code red.
+                pdfBrush = Syncfusion.Pdf.Graphics.PdfBrushes.Black;
                 graphics1.DrawString(modelTypeBarcode.Value, pdfFontMain, pdfBrush, new PointF(textRect, rectangle.Bottom + 32 + margin));
                 // Extends the border 10 points lower to fit the printed code.
                 moreDown = 10;

@@ -2,6 +2,7 @@
 // Syncfusion.Drawing), which no registry here serves: only the members that BarcodeService
 // calls. Each page keeps what is drawn on it, and Save writes the whole document through
 // SkiaSharp's PDF backend. Coordinates are points from the page's top-left corner.
+using System.Runtime.CompilerServices;
 using SkiaSharp;
 using Syncfusion.Drawing;
 using Syncfusion.Pdf.Graphics;
@@ -158,11 +159,18 @@ namespace Syncfusion.Pdf.Graphics
 
     public class PdfTrueTypeFont : PdfFont
     {
+        // Fonts built from one stream share the typeface read from it once.
+        private static readonly ConditionalWeakTable<Stream, SKTypeface> Typefaces = new();
+
         /// <summary>A font read from the start of a TrueType font stream.</summary>
         public PdfTrueTypeFont(Stream fontStream, float size, PdfFontStyle style)
         {
-            fontStream.Position = 0;
-            Font = new SKFont(SKTypeface.FromData(SKData.Create(fontStream)), size) { Embolden = style == PdfFontStyle.Bold };
+            var typeface = Typefaces.GetValue(fontStream, stream =>
+            {
+                stream.Position = 0;
+                return SKTypeface.FromData(SKData.Create(stream));
+            });
+            Font = new SKFont(typeface, size) { Embolden = style == PdfFontStyle.Bold };
         }
     }
 

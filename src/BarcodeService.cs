@@ -163,7 +163,7 @@ namespace GALREVAN.QRService.Business
             PdfGraphics graphics1 = page.Graphics;
 
             /// to get input stream from disk file
-            Stream fontStreamDownload = File.OpenRead(Path.Combine(folderPathFont, "Unicode/arial.ttf"));
+            using Stream fontStreamDownload = File.OpenRead(Path.Combine(folderPathFont, "Unicode/arial.ttf"));
 
             PdfTrueTypeFont fontContent = new PdfTrueTypeFont(fontStreamDownload, fontSize, PdfFontStyle.Bold);
 
@@ -362,8 +362,8 @@ namespace GALREVAN.QRService.Business
             }
 
 
-            // Save the document to the stream.
-           
+            // Save the document to the stream, in place of what the previous label saved there.
+            memoryStream.SetLength(0);
             document.Save(memoryStream); ;
         }
     }

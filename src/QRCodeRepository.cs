@@ -48,7 +48,7 @@ namespace GALREVAN.QRService.Business
                 var predicate_Condition = PredicateBuilder.False<QREntity>();
                 foreach (var ts in q.ListTextSearch)
                 {
-                    predicate_Condition = predicate_Condition.Or(x => x.Name.Contains(ts.ToLower())
+                    predicate_Condition = predicate_Condition.Or(x => x.Name.ToLower().Contains(ts.ToLower())
                                                                 || x.Description.ToLower().Contains(ts.ToLower())
                                                                 || x.LabelsJson.ToLower().Contains(ts.ToLower())
                                                                 || x.MetadataContent.ToLower().Contains(ts.ToLower()));
@@ -69,7 +69,7 @@ namespace GALREVAN.QRService.Business
             //Full text search
             if (!string.IsNullOrEmpty(q.FullTextSearch))
             {
-                query = query.Where(x => x.Name.Contains(q.FullTextSearch.ToLower())
+                query = query.Where(x => x.Name.ToLower().Contains(q.FullTextSearch.ToLower())
                                                     || x.Description.ToLower().Contains(q.FullTextSearch.ToLower())
                                                     || x.LabelsJson.ToLower().Contains(q.FullTextSearch.ToLower())
                                                     || x.MetadataContent.ToLower().Contains(q.FullTextSearch.ToLower()));

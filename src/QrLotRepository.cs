@@ -90,14 +90,14 @@ public class QrLotRepository : IQrLotRepository
             var predicate = PredicateBuilder.False<QrLotEntity>();
             foreach (var ts in q.ListTextSearch)
             {
-                predicate = predicate.Or(x => x.Name.Contains(ts.ToLower()) || x.Description.ToLower().Contains(ts.ToLower()) || x.MetadataContent.ToLower().Contains(ts.ToLower()));
+                predicate = predicate.Or(x => x.Name.ToLower().Contains(ts.ToLower()) || x.Description.ToLower().Contains(ts.ToLower()) || x.MetadataContent.ToLower().Contains(ts.ToLower()));
             }
 
             query = query.Where(predicate);
         }
 
         if (!String.IsNullOrEmpty(q.FullTextSearch))
-            query = query.Where(x => x.Name.Contains(q.FullTextSearch.ToLower()) || x.Description.ToLower().Contains(q.FullTextSearch.ToLower()));
+            query = query.Where(x => x.Name.ToLower().Contains(q.FullTextSearch.ToLower()) || x.Description.ToLower().Contains(q.FullTextSearch.ToLower()));
         string sortExpression = string.Empty;
         // With no sort or "-LastModifiedOnDate", rows are ordered by Name and an empty sort
         // expression is passed. Any other value goes to GetPagedAsync as the sort expression.

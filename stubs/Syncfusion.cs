@@ -69,9 +69,6 @@ namespace Syncfusion.Pdf
 
     public class PdfDocument
     {
-        private Stream _savedTo;
-        private long _savedAt;
-
         public PdfDocument()
         {
             Pages = new PdfPageCollection(PageSettings);
@@ -80,19 +77,9 @@ namespace Syncfusion.Pdf
         public PdfPageSettings PageSettings { get; } = new();
         public PdfPageCollection Pages { get; }
 
-        /// <summary>
-        /// Writes the whole document as it stands; saved again to the same stream, it replaces
-        /// what the earlier Save wrote there.
-        /// </summary>
+        /// <summary>Writes the whole document as it stands at the stream's position.</summary>
         public void Save(Stream stream)
         {
-            if (stream == _savedTo)
-            {
-                stream.SetLength(_savedAt);
-                stream.Position = _savedAt;
-            }
-            _savedTo = stream;
-            _savedAt = stream.Position;
             using var pdf = SKDocument.CreatePdf(stream);
             foreach (var page in Pages.Items)
             {

@@ -1,5 +1,7 @@
 using GALREVAN.QRService.Business;
 using GALREVAN.QRService.Models;
+using System.Text;
+using System.Text.RegularExpressions;
 using UglyToad.PdfPig;
 
 namespace GALREVAN.QRService.Tests;
@@ -36,7 +38,12 @@ public class BarcodeServiceTests
             new BarcodeItem { Type = "Text", Index = 3, Value = "Third" },
             new BarcodeItem { Type = "Line" })).ToList();
 
-        using var four = await Sheet(labels, 4);
+        var stream = await new BarcodeService().CreateMultipleBarcode(labels, 4, FontFolder);
+        // One PDF in the stream, and no handle left open on the font file.
+        Assert.Single(Regex.Matches(Encoding.Latin1.GetString(stream.ToArray()), "%%EOF"));
+        Assert.DoesNotContain(Path.Combine(FontFolder, "Unicode/arial.ttf"), Directory.GetFiles("/proc/self/fd").Select(fd => new FileInfo(fd).LinkTarget));
+
+        using var four = PdfDocument.Open(stream.ToArray());
         Assert.Equal(2, four.NumberOfPages);
         Assert.Equal(32, four.GetPage(1).GetImages().Count());
         var last = four.GetPage(2);

@@ -40,7 +40,6 @@ namespace GALREVAN.QRService.Business
             bool isShowCode = true;
             PdfDocument document = new PdfDocument();
             MemoryStream memoryStream = new MemoryStream();
-            PdfStringFormat format = new PdfStringFormat();
 
             if (models != null && models.Any())
             {
@@ -119,7 +118,7 @@ namespace GALREVAN.QRService.Business
             document.Close(true);
             // The stream is returned with its position at the end of the written PDF, so callers
             // must rewind before reading.
-            return memoryStream; ;
+            return memoryStream;
         }
         /// <summary>
         /// Draws one label: title, optional text lines 2 and 3, barcode image, printed code and
@@ -165,12 +164,10 @@ namespace GALREVAN.QRService.Business
             /// to get input stream from disk file
             using Stream fontStreamDownload = File.OpenRead(Path.Combine(folderPathFont, "Unicode/arial.ttf"));
 
-            PdfTrueTypeFont fontContent = new PdfTrueTypeFont(fontStreamDownload, fontSize, PdfFontStyle.Bold);
+            PdfFont pdfFontMain = new PdfTrueTypeFont(fontStreamDownload, fontSize, PdfFontStyle.Bold);
+            PdfBrush pdfBrush = PdfBrushes.Black;
 
-            Syncfusion.Pdf.Graphics.PdfFont pdfFontMain = fontContent;
-            Syncfusion.Pdf.Graphics.PdfBrush pdfBrush = Syncfusion.Pdf.Graphics.PdfBrushes.Black;
-
-            BarcodeItem? titleTag = models[index].BarcodeItems.FirstOrDefault(x => x.Type == "Title") == null ? null : models[index].BarcodeItems.FirstOrDefault(x => x.Type == "Title");
+            BarcodeItem? titleTag = models[index].BarcodeItems.FirstOrDefault(x => x.Type == "Title");
             if (titleTag != null)
             {
                 if (titleTag.Config.ContainsKey("fontSize"))
@@ -188,7 +185,7 @@ namespace GALREVAN.QRService.Business
 
                     if (fontColorObject.ToString() == "red")
                     {
-                        pdfBrush = Syncfusion.Pdf.Graphics.PdfBrushes.Red;
+                        pdfBrush = PdfBrushes.Red;
                     }
                 }
 
@@ -214,11 +211,11 @@ namespace GALREVAN.QRService.Business
             int margin = 0;
             int marginRight = 0;
 
-            BarcodeItem? text2Up = models[index].BarcodeItems.FirstOrDefault(x => x.Type == "Text" && x.Index == 2) == null ? null : models[index].BarcodeItems.FirstOrDefault(x => x.Type == "Text" && x.Index == 2);
+            BarcodeItem? text2Up = models[index].BarcodeItems.FirstOrDefault(x => x.Type == "Text" && x.Index == 2);
             // Font and brush go back to defaults before each text line, so a red title does not
             // carry over.
-            pdfFontMain = new PdfTrueTypeFont(fontStreamDownload, float.Parse(fontSizeText.ToString()), PdfFontStyle.Bold);
-            pdfBrush = Syncfusion.Pdf.Graphics.PdfBrushes.Black;
+            pdfFontMain = new PdfTrueTypeFont(fontStreamDownload, fontSizeText, PdfFontStyle.Bold);
+            pdfBrush = PdfBrushes.Black;
             if (text2Up != null)
             {
                 // Each text line pushes the barcode down by marginRight and the printed code down
@@ -240,7 +237,7 @@ namespace GALREVAN.QRService.Business
 
                     if (fontColorObject.ToString() == "red")
                     {
-                        pdfBrush = Syncfusion.Pdf.Graphics.PdfBrushes.Red;
+                        pdfBrush = PdfBrushes.Red;
                     }
                 }
 
@@ -262,9 +259,9 @@ namespace GALREVAN.QRService.Business
             }
 
 
-            BarcodeItem? text3Up = models[index].BarcodeItems.FirstOrDefault(x => x.Type == "Text" && x.Index == 3) == null ? null : models[index].BarcodeItems.FirstOrDefault(x => x.Type == "Text" && x.Index == 3);
-            pdfFontMain = new PdfTrueTypeFont(fontStreamDownload, float.Parse(fontSizeText.ToString()), PdfFontStyle.Bold);
-            pdfBrush = Syncfusion.Pdf.Graphics.PdfBrushes.Black;
+            BarcodeItem? text3Up = models[index].BarcodeItems.FirstOrDefault(x => x.Type == "Text" && x.Index == 3);
+            pdfFontMain = new PdfTrueTypeFont(fontStreamDownload, fontSizeText, PdfFontStyle.Bold);
+            pdfBrush = PdfBrushes.Black;
             if (text3Up != null)
             {
                 margin += 10;
@@ -284,7 +281,7 @@ namespace GALREVAN.QRService.Business
 
                     if (fontColorObject.ToString() == "red")
                     {
-                        pdfBrush = Syncfusion.Pdf.Graphics.PdfBrushes.Red;
+                        pdfBrush = PdfBrushes.Red;
                     }
                 }
 
@@ -314,19 +311,19 @@ namespace GALREVAN.QRService.Business
             graphics1.DrawImage(image1, xSize - 4, ySize + 30 + marginRight, width, height);
 
             int moreDown = 0;
-            pdfFontMain = new PdfTrueTypeFont(fontStreamDownload, float.Parse(fontSizeText.ToString()), PdfFontStyle.Bold);
+            pdfFontMain = new PdfTrueTypeFont(fontStreamDownload, fontSizeText, PdfFontStyle.Bold);
             if (isShowCode)
             {
                 SizeF textSize = pdfFontMain.MeasureString(modelTypeBarcode.Value, format1);
                 var textRect = xSize - 4 + (widthDefault - Convert.ToInt32(textSize.Width)) / 2;
                 // Back to the default brush, so a red third line does not make the code red.
-                pdfBrush = Syncfusion.Pdf.Graphics.PdfBrushes.Black;
+                pdfBrush = PdfBrushes.Black;
                 graphics1.DrawString(modelTypeBarcode.Value, pdfFontMain, pdfBrush, new PointF(textRect, rectangle.Bottom + 32 + margin));
                 // Extends the border 10 points lower to fit the printed code.
                 moreDown = 10;
             }
 
-            BarcodeItem? lineConfig = models[index].BarcodeItems.FirstOrDefault(x => x.Type == "Line") == null ? null : models[index].BarcodeItems.FirstOrDefault(x => x.Type == "Line");
+            BarcodeItem? lineConfig = models[index].BarcodeItems.FirstOrDefault(x => x.Type == "Line");
             int lineSize = 2;
             Color lineColor = Color.Black;
             if (lineConfig != null)
@@ -364,7 +361,7 @@ namespace GALREVAN.QRService.Business
 
             // Save the document to the stream, in place of what the previous label saved there.
             memoryStream.SetLength(0);
-            document.Save(memoryStream); ;
+            document.Save(memoryStream);
         }
     }
 }

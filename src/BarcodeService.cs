@@ -30,7 +30,7 @@ namespace GALREVAN.QRService.Business
             int width = itemOnRow == 4 ? 128 : 166;
             int height = itemOnRow == 4 ? 35 : 40;
             // Labels per page: 8 rows of 4 gives 32 and 5 rows of 5 gives 25.
-            int rowItemNumber = itemOnRow == 4 ? 32 : 25;
+            int pageItemNumber = itemOnRow == 4 ? 32 : 25;
             int colItemNumber = itemOnRow == 4 ? 8 : 5;
             float fontSize = itemOnRow == 4 ? 8 : 10;
             float fontSizeText = itemOnRow == 4 ? 12 : 13;
@@ -43,22 +43,22 @@ namespace GALREVAN.QRService.Business
 
             if (models != null && models.Any())
             {
-                // Page count is the ceiling of models.Count / rowItemNumber, e.g. 33 labels at 32
+                // Page count is the ceiling of models.Count / pageItemNumber, e.g. 33 labels at 32
                 // per page gives 2 pages.
-                int lenghcount = models.Count / rowItemNumber;
-                if (models.Count % rowItemNumber != 0)
+                int pageCount = models.Count / pageItemNumber;
+                if (models.Count % pageItemNumber != 0)
                 {
-                    lenghcount++;
+                    pageCount++;
                 }
 
                 int itemBarcode = 0;
                 int lastcount = 0;
                 // totalitemBarcode, itemBarcode and lastcount are updated but never read for
                 // placement; itemEnd alone decides which label goes where.
-                int totalitemBarcode = rowItemNumber / itemOnRow.Value;
+                int totalitemBarcode = pageItemNumber / itemOnRow.Value;
                 int itemEnd = 0;
 
-                for (int i = 0; i < lenghcount; i++)
+                for (int i = 0; i < pageCount; i++)
                 {
                     //Add a page to the document
                     PdfPage page = document.Pages.Add();
@@ -69,7 +69,7 @@ namespace GALREVAN.QRService.Business
                     xSizeDefault = 2;
                     ySizeDefault = 2;
                     int ySize = 0;
-                    totalitemBarcode = totalitemBarcode + lastcount + (rowItemNumber /
+                    totalitemBarcode = totalitemBarcode + lastcount + (pageItemNumber /
                         itemOnRow.Value);
                     yNumber = 0;
                     for (int z = 0; z < colItemNumber; z++)
@@ -109,8 +109,8 @@ namespace GALREVAN.QRService.Business
                         ySizeDefault += heightDefault;
                         yNumber = 0;
                     }
-                    itemBarcode = rowItemNumber;
-                    lastcount = rowItemNumber + itemBarcode;
+                    itemBarcode = pageItemNumber;
+                    lastcount = pageItemNumber + itemBarcode;
                 }
             }
 

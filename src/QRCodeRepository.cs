@@ -28,7 +28,7 @@ namespace GALREVAN.QRService.Business
             // page 1 unless given.
             q.PageSize = q.PageSize ?? 20;
             q.CurrentPage = q.CurrentPage ?? 1;
-            var query = _dataContext.QREntities.Where(q => q.ApplicationId == applicationId);
+            var query = _dataContext.QREntities.Where(x => x.ApplicationId == applicationId);
 
             //status
             if (q.IsActive != null)

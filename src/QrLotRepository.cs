@@ -76,7 +76,7 @@ public class QrLotRepository : IQrLotRepository
         q.PageSize = q.PageSize ?? 20;
         q.CurrentPage = q.CurrentPage ?? 1;
 
-        var query = _dataContext.QrLotEntities.Where(q => q.ApplicationId == applicationId);
+        var query = _dataContext.QrLotEntities.Where(x => x.ApplicationId == applicationId);
 
         if (q.IsPublish != null)
         {
@@ -105,8 +105,7 @@ public class QrLotRepository : IQrLotRepository
             query = query.OrderBy(x => x.Name);
         else
             sortExpression = q.Sort;
-        var items = await query.GetPagedAsync(q.CurrentPage.Value, q.PageSize.Value, sortExpression);
-        return items;
+        return await query.GetPagedAsync(q.CurrentPage.Value, q.PageSize.Value, sortExpression);
     }
 
     public async Task<QrLotEntity> FindAsync(Guid applicationId, Guid id)

@@ -135,11 +135,11 @@ namespace GALREVAN.QRService.Business
         /// an image are left alone. On success the code is saved a second time to store the new
         /// address.
         /// </summary>
-        protected virtual async Task PrepareQRCodeValue(System.Guid applicationId, QREntity qr, System.Guid actorId, bool isHaveDefautIcon)
+        protected virtual async Task PrepareQRCodeValue(System.Guid applicationId, QREntity qr, System.Guid actorId, bool isHasDefaultIcon)
         {
             if (string.IsNullOrWhiteSpace(qr.ImageUrl))
             {
-                var imgData = _qrCodeGeneratorService.GenerateUrl(qr.Content, isHaveDefautIcon);
+                var imgData = _qrCodeGeneratorService.GenerateUrl(qr.Content, isHasDefaultIcon);
                 // The file name falls back to the Id without dashes when Name is blank, so every
                 // upload still gets a name, for example "3f2a...c9.png".
                 var fileName = !string.IsNullOrWhiteSpace(qr.Name) ? qr.Name : qr.Id.ToString().Replace("-", "");
